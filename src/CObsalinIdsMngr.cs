@@ -179,14 +179,14 @@ namespace DranoRex
 			driverInstallFolder			= driverInstallFolder + "\\Obsalin Touch Solutions\\";
 			string strFullFilePath		= driverInstallFolder + "\\ObsalinX.exe";
 			bool bRetVal				= CObsalinMtApi.ObsalinExecute(strFullFilePath, "/S /U", driverInstallFolder, bWaitForCompletetion);
-			Trace.WriteLineIf(m_bDebugTrace, "[" + String.Format("{0:HH:mm:ss.fff tt}", DateTime.Now) + "] DranoRex::CObsalinIdsMngr::uninstallObsalinDriverPkg(bool " + bRetVal + " )  GetLastError() = " + Marshal.GetLastWin32Error());
+			Trace.WriteLineIf(m_bDebugTrace, "[" + String.Format("{0:HH:mm:ss.fff tt}", DateTime.Now) + "] DranoRex::CObsalinIdsMngr::uninstallObsalinDriverPkg(bool " + bWaitForCompletetion.ToString() + ") " + bRetVal + " GetLastError() = " + Marshal.GetLastWin32Error());
 			return bRetVal;
 		}
 
 		public static UInt32 rebootIDS()
 		{
 			UInt32 retVal = CObsalinMtApi.ObsalinRebootSystem();
-			Trace.WriteLineIf(m_bDebugTrace, "[" + String.Format("{0:HH:mm:ss.fff tt}", DateTime.Now) + "] DranoRex::CObsalinIdsMngr::restartTabletInputService() = " + retVal + " GetLastError() = " + Marshal.GetLastWin32Error());
+			Trace.WriteLineIf(m_bDebugTrace, "[" + String.Format("{0:HH:mm:ss.fff tt}", DateTime.Now) + "] DranoRex::CObsalinIdsMngr::rebootIDS() = " + retVal + " GetLastError() = " + Marshal.GetLastWin32Error());
 			return retVal;
 		}
 
