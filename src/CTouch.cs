@@ -193,13 +193,13 @@ namespace DranoRex
         }
 
         /// <summary>
-        /// Starts the defaults tool with "-w" from its install folder; noWait is passed as true,
-        /// and the result only reflects the launch call.
+        /// Starts the defaults tool with "-w" from its install folder without waiting, so the
+        /// result only reflects the launch call.
         /// </summary>
         public bool applyDriverDefaults()
         {
             bool noWait = true;
-            bool ret = CObsalinMtApi.ObsalinExecute("C:\\Program Files\\Obsalin Touch Solutions\\ObsalinDriverDefaults.exe", "-w", "C:\\Program Files\\Obsalin Touch Solutions", noWait);
+            bool ret = CObsalinMtApi.ObsalinExecute("C:\\Program Files\\Obsalin Touch Solutions\\ObsalinDriverDefaults.exe", "-w", "C:\\Program Files\\Obsalin Touch Solutions", !noWait);
             Trace.WriteLineIf(CObsalinIdsMngr.m_bDebugTrace, "[" + string.Format("{0:HH:mm:ss.fff tt}", DateTime.Now) + "] DranoRex::CObsalinIdsMngr::CTouch::applyDriverDefaults() = " + ret + " GetLastError() = " + Marshal.GetLastWin32Error());
             return ret;
         }
