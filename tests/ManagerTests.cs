@@ -1,7 +1,9 @@
 using System;
 using System.Diagnostics;
+using System.Drawing;
 using System.IO;
 using System.Threading;
+using System.Windows.Forms;
 using DranoRex;
 using Microsoft.Win32;
 using Xunit;
@@ -24,12 +26,17 @@ namespace DranoRex.Tests
 
         private readonly string dir = Path.Combine(Path.GetTempPath(), "dranorex-" + Guid.NewGuid());
         private readonly string previousFolder = Directory.GetCurrentDirectory();
+        private readonly CObsalinIdsMngr mngr;
 
         public ManagerTests()
         {
             Directory.CreateDirectory(dir);
             Directory.SetCurrentDirectory(dir);
             UseDevices(Devices);
+            // A manager's finalizer clears the shared lists, so earlier managers go first.
+            GC.Collect();
+            GC.WaitForPendingFinalizers();
+            mngr = new CObsalinIdsMngr();
         }
 
         public void Dispose()
@@ -54,9 +61,10 @@ namespace DranoRex.Tests
             Process.Start("chmod", "+x '" + path + "'").WaitForExit();
         }
 
-        private string Record()
+        // What the scripts recorded, once it has that many lines.
+        private string Record(int lines = 1)
         {
-            for (int i = 0; i < 100 && !File.Exists("record"); i++)
+            for (int i = 0; i < 100 && (!File.Exists("record") || File.ReadAllLines("record").Length < lines); i++)
                 Thread.Sleep(50);
             return File.ReadAllText("record").Trim();
         }
@@ -64,8 +72,6 @@ namespace DranoRex.Tests
         [Fact]
         public void OpeningTheManagerListsTheDevicesAndMapsThem()
         {
-            new CObsalinIdsMngr();
-
             Assert.Equal(2, CObsalinIdsMngr.tList.Count);
             Assert.Equal(2, CObsalinIdsMngr.vList.Count);
             Assert.True(CObsalinIdsMngr.tList[0].bCalibrated);
@@ -80,7 +86,6 @@ namespace DranoRex.Tests
         [Fact]
         public void UpdateMappingFollowsTheCalibrationAsItIsNow()
         {
-            var mngr = new CObsalinIdsMngr();
             UseDevices(Devices.Replace("touch 1 2", "touch 1 1"));
             mngr.updateMappingInfo();
 
@@ -100,13 +105,13 @@ namespace DranoRex.Tests
                 key.SetValue("EnableDebug", "0");
                 new CObsalinIdsMngr();
                 Assert.False(CObsalinIdsMngr.m_bDebugTrace);
+                key.DeleteValue("EnableDebug");
             }
         }
 
         [Fact]
         public void TouchScreensSwitchTouchAndBeepAndReadDiagnostics()
         {
-            new CObsalinIdsMngr();
             CTouch ts = CObsalinIdsMngr.tList[0];
 
             Assert.Equal(2, CTouch.getTouchScreenCount());
@@ -126,7 +131,6 @@ namespace DranoRex.Tests
         {
             Directory.CreateDirectory(@"C:\Program Files\Obsalin Touch Solutions");
             Script(@"C:\Program Files\Obsalin Touch Solutions\ObsalinDriverDefaults.exe", 1);
-            new CObsalinIdsMngr();
 
             Assert.True(CObsalinIdsMngr.tList[0].applyDriverDefaults());
             Assert.Equal(Path.Combine(dir, @"C:\Program Files\Obsalin Touch Solutions") + " -w", Record());
@@ -135,7 +139,6 @@ namespace DranoRex.Tests
         [Fact]
         public void MonitorsReportAndChangeTheirSettings()
         {
-            new CObsalinIdsMngr();
             CVideo v = CObsalinIdsMngr.vList[1];
             uint value = 0;
             string text = "";
@@ -179,14 +182,13 @@ namespace DranoRex.Tests
             Script(@"\Obsalin Touch Solutions\\ObsalinX.exe", 3);
             Assert.False(CObsalinIdsMngr.uninstallObsalinDriverPkg(true));
 
-            Assert.Equal(pkg + " /S /iu /ia\n" + Path.Combine(dir, @"\Obsalin Touch Solutions\") + " /S /U", Record());
+            Assert.Equal(pkg + " /S /iu /ia\n" + Path.Combine(dir, @"\Obsalin Touch Solutions\") + " /S /U", Record(2));
             Assert.Equal(0u, CObsalinIdsMngr.rebootIDS());
         }
 
         [Fact]
         public void VersionsOfTheLibraryAndTheInstalledFiles()
         {
-            var mngr = new CObsalinIdsMngr();
             string dll = typeof(CObsalinIdsMngr).Assembly.Location;
             string sys = @"C:\Program Files\Obsalin Touch Solutions\" + (Environment.Is64BitOperatingSystem ? @"\amd64\" : @"\i386\");
             foreach (string file in new[] { "ObsalinX.exe", "ObsalinConfig.exe" })
@@ -203,6 +205,52 @@ namespace DranoRex.Tests
             Assert.StartsWith("1.0.0", mngr.getProductVersion(dll));
             Assert.Equal("", mngr.getProductVersion(Path.Combine(dir, "missing.exe")));
             Assert.Equal(DateTime.Now.ToString("yyyy-MM-dd"), mngr.getDate());
+        }
+
+        [Fact]
+        public void CaptureScreenCopiesThePrimaryScreen()
+        {
+            using (var form = new Form { BackColor = Color.Red, FormBorderStyle = FormBorderStyle.None, StartPosition = FormStartPosition.Manual, Bounds = new Rectangle(40, 60, 200, 150) })
+            {
+                form.Show();
+                for (int i = 0; i < 20; i++)
+                {
+                    Application.DoEvents();
+                    Thread.Sleep(25);
+                }
+                using (var image = (Bitmap)CObsalinIdsMngr.vList[0].CaptureScreen())
+                {
+                    Assert.Equal(Screen.PrimaryScreen.Bounds.Size, image.Size);
+                    Assert.Equal(Color.Red.ToArgb(), image.GetPixel(45, 65).ToArgb());
+                    Assert.Equal(Color.Red.ToArgb(), image.GetPixel(235, 205).ToArgb());
+                    Assert.NotEqual(Color.Red.ToArgb(), image.GetPixel(35, 55).ToArgb());
+                }
+            }
+        }
+
+        [Fact]
+        public void TabletInputServiceIsStoppedThenStartedAndTheCursorPutBack()
+        {
+            Environment.SetEnvironmentVariable("PATH", AppDomain.CurrentDomain.BaseDirectory + ":" + Environment.GetEnvironmentVariable("PATH"));
+            Environment.SetEnvironmentVariable("SC_EXE_LOG", Path.Combine(dir, "record"));
+            IntPtr cursor = CUtils.LoadCursor(IntPtr.Zero, 32512);
+            CUtils.SetCursor(cursor);
+
+            CObsalinIdsMngr.restartTabletInputService();
+
+            Assert.Equal(cursor, CUtils.SetCursor(cursor));
+            Assert.Equal("STOP TabletInputService\nSTART TabletInputService", Record(2));
+        }
+
+        [Fact]
+        public void ShowCursorTakesTheCounterAcrossZero()
+        {
+            // The counter starts at 0: showing ends at 2, hiding from there at -2, showing from -3 at 1.
+            mngr.showCursor(true);
+            mngr.showCursor(false);
+            Assert.Equal(-3, CUtils.ShowCursor(false));
+            mngr.showCursor(true);
+            Assert.Equal(0, CUtils.ShowCursor(false));
         }
     }
 }
