@@ -54,7 +54,7 @@ namespace DranoRex.Tests
         }
 
         // A script that records its folder and arguments in "record", then exits with exitCode.
-        internal static void Script(string path, int exitCode)
+        private static void Script(string path, int exitCode)
         {
             string record = Path.Combine(Directory.GetCurrentDirectory(), "record");
             File.WriteAllText(path, "#!/bin/sh\necho \"$PWD $*\" >> '" + record + "'\nexit " + exitCode + "\n");
