@@ -3,6 +3,7 @@
    display's root window; a bitmap is a libgdiplus bitmap, which Mono's Image.FromHbitmap takes. */
 #include <errno.h>
 #include <stdint.h>
+#include <stdio.h>
 #include <stdlib.h>
 #include <sys/types.h>
 #include <X11/Xlib.h>
@@ -29,10 +30,7 @@ static int cursor_count;
 /* kernel32: keeps the folder; nothing here loads DLLs from it. */
 int SetDllDirectory(const char *path)
 {
-    int i = 0;
-    for (; path && path[i] && i < (int)sizeof dll_directory - 1; i++)
-        dll_directory[i] = path[i];
-    dll_directory[i] = 0;
+    snprintf(dll_directory, sizeof dll_directory, "%s", path ? path : "");
     return 1;
 }
 

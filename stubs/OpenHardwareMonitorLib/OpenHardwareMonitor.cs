@@ -159,7 +159,8 @@ namespace OpenHardwareMonitor.Hardware
             Array.Sort(chips, StringComparer.Ordinal);
             foreach (string chip in chips)
             {
-                string name = File.Exists(Path.Combine(chip, "name")) ? File.ReadAllText(Path.Combine(chip, "name")).Trim() : "";
+                string nameFile = Path.Combine(chip, "name");
+                string name = File.Exists(nameFile) ? File.ReadAllText(nameFile).Trim() : "";
                 List<Sensor> temperatures = ChipSensors(chip, "temp", SensorType.Temperature, 0.001f);
                 if (CpuChips.Contains(name))
                     cpu.AddRange(temperatures);
