@@ -98,10 +98,10 @@ namespace DranoRex
 
 				foreach (ISensor ss in sensors)
 				{
-					// When several sensors match, the last one in sorted order wins.
-					if (ss.Name.Contains("Temperature"))
+					// When several sensors match, the last one in sorted order with a reading wins.
+					if (ss.Name.Contains("Temperature") && ss.Value != null)
 						retVal.m_nAmbTemp = (int)ss.Value;
-					if (ss.Name.Contains("Fan"))
+					if (ss.Name.Contains("Fan") && ss.Value != null)
 						retVal.m_nFanSpeed = (int)ss.Value;
 				}
 			}
@@ -121,9 +121,7 @@ namespace DranoRex
 							if (((int)ss.Value) >= retVal.m_nCpuTemp)
 								retVal.m_nCpuTemp = (int)ss.Value;
 					}
-					// Casting a null Value throws InvalidOperationException; only the temperature
-					// branch above checks for null.
-					if (ss.Name.Contains("CPU Total"))
+					if (ss.Name.Contains("CPU Total") && ss.Value != null)
 						retVal.m_nCpuLoad = (int)ss.Value;
 				}
 			}
@@ -136,7 +134,7 @@ namespace DranoRex
 				{
 					// The highest disk temperature across all disks is kept, for example 38 and 45
 					// give 45.
-					if (ss.Name.Contains("Temperature"))
+					if (ss.Name.Contains("Temperature") && ss.Value != null)
 						if (((int)ss.Value) >= retVal.m_nHddTemp)
 							retVal.m_nHddTemp = (int)ss.Value;
 				}
