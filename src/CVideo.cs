@@ -230,8 +230,8 @@ namespace DranoRex
             // bitmap in it.
             CUtils.SelectObject(hdcDest, hOld);
             CUtils.DeleteDC(hdcDest);
-            // FromHbitmap copies the pixels, so the GDI bitmap can be deleted right after; the
-            // window DC from GetWindowDC is not released here.
+            CUtils.ReleaseDC(CUtils.GetDesktopWindow(), hdcSrc);
+            // FromHbitmap copies the pixels, so the GDI bitmap can be deleted right after.
             Image sshot = Image.FromHbitmap(hBitmap);
             CUtils.DeleteObject(hBitmap);
 

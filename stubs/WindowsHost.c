@@ -73,6 +73,12 @@ void *GetWindowDC(void *window)
     return dc;
 }
 
+int ReleaseDC(void *window, void *hdc)
+{
+    free(hdc);
+    return 1;
+}
+
 /* gdi32 */
 void *CreateCompatibleDC(void *hdc)
 {
