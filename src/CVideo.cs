@@ -16,7 +16,7 @@ namespace DranoRex
         private CObsalinMtApi.RANGE m_nBrightRange;
         private CObsalinMtApi.RANGE m_nContrastRange;
         private int m_nVideoIndex;          // range from 0 to ObsalinVideoGetMonitorCount()-1
-        private int m_nScreenIndex;         // range from 0 to ObsalinGetScreenCount()-1
+        private int m_nScreenIndex = -1;    // range from 0 to ObsalinGetScreenCount()-1, -1 when no touch screen is mapped
 
         public int nScreenIndex 
         { 
@@ -87,7 +87,7 @@ namespace DranoRex
                 if (bResult)
                 {
                     // Depends on CObsalinIdsMngr.tList already holding the CTouch objects; built
-                    // earlier, an empty list leaves nScreenIndex at 0 and the result false.
+                    // earlier, an empty list leaves nScreenIndex at -1 and the result false.
                     bResult = this.initTouchScrnIdxNVideoIdx();
                 }
             }

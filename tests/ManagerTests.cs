@@ -81,6 +81,12 @@ namespace DranoRex.Tests
             Assert.Equal(0, CObsalinIdsMngr.vList[1].nScreenIndex);
             // The uncalibrated screen reports video index 0 but never maps to that monitor.
             Assert.Equal(-1, CObsalinIdsMngr.vList[0].nScreenIndex);
+
+            // With no touch screens at all, no monitor maps to one.
+            UseDevices(Devices.Substring(Devices.IndexOf("monitor")));
+            var monitorsAlone = new CObsalinIdsMngr();
+            Assert.Equal(-1, CObsalinIdsMngr.vList[1].nScreenIndex);
+            GC.KeepAlive(monitorsAlone);
         }
 
         [Fact]
