@@ -36,6 +36,9 @@ namespace DranoRex
 		/// </summary>
 		private static List<CTouch> m_tList;
 		private static List<CVideo> m_vList;
+		// The lists this instance built; its finalizer empties these, not those of a newer instance.
+		private List<CTouch> m_tOwnList;
+		private List<CVideo> m_vOwnList;
 		public static bool m_bDebugTrace = false;
 
 		public CObsalinIdsMngr()
@@ -46,8 +49,8 @@ namespace DranoRex
 			CUtils.SetDllDirectory("\\Program Files\\Obsalin Touch Solutions\\");
 			Trace.WriteLineIf(m_bDebugTrace, "[" + String.Format("{0:HH:mm:ss.fff tt}", DateTime.Now) + "] DranoRex::CObsalinIdsMngr::CObsalinIdsMngr()  SetDllDirectory(\\Program Files\\Obsalin Touch Solutions\\)");
 #endregion
-			m_tList = new List<CTouch>();
-			m_vList = new List<CVideo>();
+			m_tList = m_tOwnList = new List<CTouch>();
+			m_vList = m_vOwnList = new List<CVideo>();
 
 			// Determine debug mode
 			bool dbug = isDebugEnabled();
@@ -96,9 +99,9 @@ namespace DranoRex
 
 		private void cleanUp()
 		{
-			m_vList.Clear();
-			m_tList.Clear();
-			Trace.WriteLineIf(m_bDebugTrace, "[" + String.Format("{0:HH:mm:ss.fff tt}", DateTime.Now) + "] DranoRex::CObsalinIdsMngr::cleanUp() (m_vList & m_tList) GetLastError() = " + Marshal.GetLastWin32Error());
+			m_vOwnList.Clear();
+			m_tOwnList.Clear();
+			Trace.WriteLineIf(m_bDebugTrace, "[" + String.Format("{0:HH:mm:ss.fff tt}", DateTime.Now) + "] DranoRex::CObsalinIdsMngr::cleanUp() (m_vOwnList & m_tOwnList) GetLastError() = " + Marshal.GetLastWin32Error());
 		}
 
 		public void initializeDevices()

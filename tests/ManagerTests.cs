@@ -33,9 +33,6 @@ namespace DranoRex.Tests
             Directory.CreateDirectory(dir);
             Directory.SetCurrentDirectory(dir);
             UseDevices(Devices);
-            // A manager's finalizer clears the shared lists, so earlier managers go first.
-            GC.Collect();
-            GC.WaitForPendingFinalizers();
             mngr = new CObsalinIdsMngr();
         }
 
@@ -87,6 +84,22 @@ namespace DranoRex.Tests
             var monitorsAlone = new CObsalinIdsMngr();
             Assert.Equal(-1, CObsalinIdsMngr.vList[1].nScreenIndex);
             GC.KeepAlive(monitorsAlone);
+        }
+
+        [Fact]
+        public void CollectingAnEarlierManagerLeavesTheDevicesOfTheNewer()
+        {
+            var earlier = new Thread(() => new CObsalinIdsMngr());
+            earlier.Start();
+            earlier.Join();
+            var newer = new CObsalinIdsMngr();
+
+            GC.Collect();
+            GC.WaitForPendingFinalizers();
+
+            Assert.Equal(2, CObsalinIdsMngr.tList.Count);
+            Assert.Equal(2, CObsalinIdsMngr.vList.Count);
+            GC.KeepAlive(newer);
         }
 
         [Fact]
