@@ -53,7 +53,7 @@ namespace DranoRex
 			m_vList = m_vOwnList = new List<CVideo>();
 
 			// Determine debug mode
-			bool dbug = isDebugEnabled();
+			isDebugEnabled();
 			try
 			{
 				initializeDevices();
@@ -111,16 +111,14 @@ namespace DranoRex
 
 			for (int i=0; i<tsCount; ++i)
 			{
-				CTouch temp = new CTouch(i);
-				m_tList.Add(temp);
+				m_tList.Add(new CTouch(i));
 			}
 
 			// Create a list of Obsalin Video Devices - attached to the host
 			int vCount = CVideo.getVideoCount();
 			for (int i=0; i<vCount; ++i)
 			{
-				CVideo temp = new CVideo(i);
-				m_vList.Add(temp);
+				m_vList.Add(new CVideo(i));
 			}
 			Trace.WriteLineIf(m_bDebugTrace, "[" + String.Format("{0:HH:mm:ss.fff tt}", DateTime.Now) + "] DranoRex::CObsalinIdsMngr::initializeDevices()  GetLastError() = " + Marshal.GetLastWin32Error());
 		}
@@ -155,13 +153,13 @@ namespace DranoRex
 		{
 			// A wait cursor is shown for the whole restart, and the previous cursor is put back
 			// afterwards.
-			IntPtr hCursor			= CUtils.LoadCursor((IntPtr)0, (int)CUtils.IDC_WAIT);
+			IntPtr hCursor			= CUtils.LoadCursor(IntPtr.Zero, CUtils.IDC_WAIT);
 			IntPtr hPrevCursor		= CUtils.SetCursor(hCursor);
 			// ShellExecute returns without waiting for sc.exe, so the fixed 3-second pause is the
 			// only gap between the stop and the start requests.
-			CUtils.ShellExecute((IntPtr)0, "open", "sc.exe", "STOP TabletInputService", "", CUtils.ShowCommands.SW_HIDE);
+			CUtils.ShellExecute(IntPtr.Zero, "open", "sc.exe", "STOP TabletInputService", "", CUtils.ShowCommands.SW_HIDE);
 			Thread.Sleep(3000);
-			CUtils.ShellExecute((IntPtr)0, "open", "sc.exe", "START TabletInputService", "", CUtils.ShowCommands.SW_HIDE);
+			CUtils.ShellExecute(IntPtr.Zero, "open", "sc.exe", "START TabletInputService", "", CUtils.ShowCommands.SW_HIDE);
 			CUtils.SetCursor(hPrevCursor);
 			Trace.WriteLineIf(m_bDebugTrace, "[" + String.Format("{0:HH:mm:ss.fff tt}", DateTime.Now) + "] DranoRex::CObsalinIdsMngr::restartTabletInputService()  GetLastError() = " + Marshal.GetLastWin32Error());
 		}
@@ -212,7 +210,6 @@ namespace DranoRex
 		public void getComponentsVersionInfo(ref string strObsalinSetup, ref string strObsalinConfig, ref string strObsalinBusSys, ref string strObsalinMTUsbSys, ref string strObsalinMTSerSys, ref string strObsalinMTAprSys)
 		{
 			bool is64bit = Environment.Is64BitOperatingSystem;
-			bool is64bitProcess = Environment.Is64BitProcess;
 
 			FileVersionInfo myFileVersionInfo = FileVersionInfo.GetVersionInfo( @"C:\Program Files\Obsalin Touch Solutions\ObsalinX.exe");
 			strObsalinSetup		= string.Format("{0}.{1}.{2}.{3}", myFileVersionInfo.FileMajorPart, myFileVersionInfo.FileMinorPart, myFileVersionInfo.FileBuildPart, myFileVersionInfo.FilePrivatePart);

@@ -108,7 +108,6 @@ namespace DranoRex
         public bool initTouchScrnIdxNVideoIdx()
         {
             bool bRet = false;
-            int cntScreen = CObsalinIdsMngr.tList.Count;
 
             for (int i = 0; i < CObsalinIdsMngr.tList.Count; i++)
             {
@@ -222,7 +221,6 @@ namespace DranoRex
             Int32 nScreenHeight = Screen.PrimaryScreen.Bounds.Bottom - Screen.PrimaryScreen.Bounds.Top;
             IntPtr hdcDest = CUtils.CreateCompatibleDC(hdcSrc);
             IntPtr hBitmap = CUtils.CreateCompatibleBitmap(hdcSrc, nScreenWidth, nScreenHeight);
-            var nLasteError = Marshal.GetLastWin32Error();
             var hOld = CUtils.SelectObject(hdcDest, hBitmap);
             // Raster op 0x40CC0020 is SRCCOPY combined with CAPTUREBLT.
             CUtils.BitBlt(hdcDest, 0, 0, nScreenWidth, nScreenHeight, hdcSrc, Screen.PrimaryScreen.Bounds.Left, Screen.PrimaryScreen.Bounds.Top, 0x40CC0020);
@@ -262,9 +260,8 @@ namespace DranoRex
             // The serial is read into a 32-byte buffer and taken as one char per byte up to the
             // first zero; with no zero all 32 bytes are used.
             byte[] data = new byte[32];
-            Int32 len = 32;
 
-            UInt32 ret = CObsalinMtApi.ObsalinVideoGetMonitorSN(m_nVideoIndex, data, len);
+            UInt32 ret = CObsalinMtApi.ObsalinVideoGetMonitorSN(m_nVideoIndex, data, data.Length);
             Trace.WriteLineIf(CObsalinIdsMngr.m_bDebugTrace, "[" + string.Format("{0:HH:mm:ss.fff tt}", DateTime.Now) + "] DranoRex::CObsalinIdsMngr::CVideo::getSerial(ref string " + serialID + ") = " + ret + " GetLastError() = " + Marshal.GetLastWin32Error());
 
             while (i < data.Length && data[i] != 0)
