@@ -73,8 +73,8 @@ namespace DranoRex
 			// readings from the previous call.
 			var visitor = new UpdateVisitor();
 			this.computer.Accept(visitor);
-			IHardware hardSMBus = null;
-			IHardware hardFanCon = null;
+			IHardware hardMainboard = null;
+			IHardware hardCpu = null;
 			List<IHardware> listHddCtrlHardware = new List<IHardware>();
 			// The role of each hardware entry comes only from its position: entry 0 supplies the
 			// board sensors, entry 1 the processor sensors, and every later entry is treated as a
@@ -83,17 +83,17 @@ namespace DranoRex
 			for (int i = 0; i < this.computer.Hardware.Length; ++i)
 			{
 				if (i == 0)
-					hardSMBus = this.computer.Hardware[0];
+					hardMainboard = this.computer.Hardware[0];
 				if (i == 1)
-					hardFanCon = this.computer.Hardware[1];
+					hardCpu = this.computer.Hardware[1];
 				if (i >= 2)
 					listHddCtrlHardware.Add(this.computer.Hardware[i]);
 			}
 			// Collect the interesting sensors
 			sIdsHardInfo retVal = new sIdsHardInfo();
-			foreach (IHardware li in hardSMBus.SubHardware)
+			foreach (IHardware subHardware in hardMainboard.SubHardware)
 			{
-				var sensors = li.Sensors;
+				var sensors = subHardware.Sensors;
 				Array.Sort(sensors, CompareSensor);
 
 				foreach (ISensor ss in sensors)
@@ -106,7 +106,7 @@ namespace DranoRex
 				}
 			}
 			{
-				var sensors = hardFanCon.Sensors;
+				var sensors = hardCpu.Sensors;
 				Array.Sort(sensors, CompareSensor);
 
 				foreach (ISensor ss in sensors)

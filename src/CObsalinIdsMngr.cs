@@ -86,10 +86,10 @@ namespace DranoRex
 			{
 				if (Subkey != null)
 				{
-					var temp = Subkey.GetValue("EnableDebug");
+					var value = Subkey.GetValue("EnableDebug");
 					// Any value other than the text "0" turns tracing on. If the key or the value
 					// is missing, the current flag is kept.
-					m_bDebugTrace	= (temp != null) ? !temp.ToString().Equals("0") : false;
+					m_bDebugTrace	= (value != null) ? !value.ToString().Equals("0") : false;
 				}
 			}
 			Trace.WriteLineIf(m_bDebugTrace, "[" + String.Format("{0:HH:mm:ss.fff tt}", DateTime.Now) + "] DranoRex::CObsalinIdsMngr::isDebugEnabled() = " + m_bDebugTrace + " GetLastError() = " + Marshal.GetLastWin32Error());
