@@ -87,8 +87,8 @@ namespace DranoRex
 				if (Subkey != null)
 				{
 					var value = Subkey.GetValue("EnableDebug");
-					// Any value other than the text "0" turns tracing on. If the key or the value
-					// is missing, the current flag is kept.
+					// Any value other than the text "0" turns tracing on, and a missing value turns
+					// it off. If the key is missing, the current flag is kept.
 					m_bDebugTrace	= (value != null) ? !value.ToString().Equals("0") : false;
 				}
 			}
